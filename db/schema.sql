@@ -1,0 +1,47 @@
+-- Tables of the delivery-area settings page. Ids are given by the page, not auto-incremented.
+CREATE TABLE IF NOT EXISTS delivery_addressarealv1 (
+  AreaLV1ID INT NOT NULL PRIMARY KEY,
+  AreaLV1Code VARCHAR(50) NOT NULL DEFAULT '',
+  AreaLV1Name VARCHAR(250) NOT NULL DEFAULT '',
+  Deleted TINYINT NOT NULL DEFAULT 0,
+  Ordering INT NOT NULL DEFAULT 0
+) DEFAULT CHARSET = utf8mb4;
+
+CREATE TABLE IF NOT EXISTS delivery_addressarealv2 (
+  AreaLV2ID INT NOT NULL PRIMARY KEY,
+  AreaLV1ID INT NOT NULL DEFAULT 0,
+  AreaLV2Code VARCHAR(50) NOT NULL DEFAULT '',
+  AreaLV2Name VARCHAR(250) NOT NULL DEFAULT '',
+  Deleted TINYINT NOT NULL DEFAULT 0,
+  Ordering INT NOT NULL DEFAULT 0
+) DEFAULT CHARSET = utf8mb4;
+
+CREATE TABLE IF NOT EXISTS delivery_addressarealv3 (
+  AreaLV3ID INT NOT NULL PRIMARY KEY,
+  AreaLV2ID INT NOT NULL DEFAULT 0,
+  AreaLV3Code VARCHAR(50) NOT NULL DEFAULT '',
+  AreaLV3Name VARCHAR(250) NOT NULL DEFAULT '',
+  Soi VARCHAR(250) NOT NULL DEFAULT '',
+  Moo VARCHAR(250) NOT NULL DEFAULT '',
+  Address1 VARCHAR(250) NOT NULL DEFAULT '',
+  Address2 VARCHAR(250) NOT NULL DEFAULT '',
+  District VARCHAR(250) NOT NULL DEFAULT '',
+  City VARCHAR(250) NOT NULL DEFAULT '',
+  ProvinceID INT NULL DEFAULT 0,
+  CountryID INT NOT NULL DEFAULT 0,
+  ZipCode VARCHAR(50) NOT NULL DEFAULT '',
+  Deleted TINYINT NOT NULL DEFAULT 0,
+  Ordering INT NOT NULL DEFAULT 0
+) DEFAULT CHARSET = utf8mb4;
+
+CREATE TABLE IF NOT EXISTS provinces (
+  ProvinceID INT NOT NULL,
+  ProvinceName VARCHAR(250) NOT NULL DEFAULT '',
+  LangID INT NOT NULL,
+  PRIMARY KEY (ProvinceID, LangID)
+) DEFAULT CHARSET = utf8mb4;
+
+INSERT IGNORE INTO provinces (ProvinceID, ProvinceName, LangID) VALUES
+  (1, 'Bangkok', 1), (1, 'กรุงเทพมหานคร', 2),
+  (2, 'Chiang Mai', 1), (2, 'เชียงใหม่', 2),
+  (3, 'Phuket', 1), (3, 'ภูเก็ต', 2);
