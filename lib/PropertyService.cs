@@ -1,3 +1,6 @@
+using System;
+using System.Configuration;
+
 namespace ClsService
 {
     /// <summary>
@@ -5,5 +8,13 @@ namespace ClsService
     /// </summary>
     public class PropertyService
     {
+        /// <summary>
+        /// True only when the key is present and set to "true"; absent or any other value is false.
+        /// </summary>
+        public bool getBoolProperty(String key)
+        {
+            bool value;
+            return Boolean.TryParse(ConfigurationManager.AppSettings[key], out value) && value;
+        }
     }
 }

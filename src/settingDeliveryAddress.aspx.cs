@@ -40,6 +40,9 @@ public partial class Preferences_settingDeliveryAddress : System.Web.UI.Page
     /// </summary>
     protected void Page_Load(object sender, EventArgs e)
     {
+        // Set on every request, postbacks included, before the button events read it.
+        isFull = property.getBoolProperty("isFullAddress");
+
         // Language 2 is the default. The table builders show the Thai "no data" text only when the
         // language is 2.
         if (Session["LangID"] == null)
