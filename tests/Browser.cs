@@ -46,7 +46,6 @@ public class Browser
     public Browser FollowScript() => Open(Match(@"location\.replace\('([^']*)'\)"));
 
     public string Alert => Match(@"alert\('([^']*)'\)");
-    public string Error => Match("<span id=\"lbError\">(.*?)</span>");
 
     public string Value(string name) => Fields()[name];
 
