@@ -93,8 +93,9 @@ public partial class Preferences_settingDeliveryAddress : System.Web.UI.Page
 
                     // Delete runs before the edit load and the list, so the list below is already
                     // built without the soft-deleted row. The registered script then alerts and
-                    // reloads the same view without the "del" value.
-                    if (Request.QueryString.Get("del") != null)
+                    // reloads the same view without the "del" value. A "del" without this
+                    // session's "token", as in a link from another site, deletes nothing.
+                    if (Request.QueryString.Get("del") != null && Request.QueryString.Get("token") == getDeleteToken())
                     {
                         idDel = Request.QueryString.Get("del").ToString();
                         deleteDeliveryAddressAreaLV1Data(idDel);
@@ -138,7 +139,7 @@ public partial class Preferences_settingDeliveryAddress : System.Web.UI.Page
                     // row can only be attached to it. Without one it holds every area.
                     createDDListAreaLV1(idLv1);
 
-                    if (Request.QueryString.Get("del") != null)
+                    if (Request.QueryString.Get("del") != null && Request.QueryString.Get("token") == getDeleteToken())
                     {
                         idDel = Request.QueryString.Get("del").ToString();
                         deleteDeliveryAddressAreaLV2Data(idDel, idLv1);
@@ -204,7 +205,7 @@ public partial class Preferences_settingDeliveryAddress : System.Web.UI.Page
                     // edit path only applies in full mode.
                     createDDListProvince(intLang);
 
-                    if (Request.QueryString.Get("del") != null)
+                    if (Request.QueryString.Get("del") != null && Request.QueryString.Get("token") == getDeleteToken())
                     {
                         idDel = Request.QueryString.Get("del").ToString();
                         deleteDeliveryAddressAreaLV3Data(idDel, idLv1, idLv2);
@@ -390,6 +391,22 @@ public partial class Preferences_settingDeliveryAddress : System.Web.UI.Page
     private static String toHtmlUrlValue(String value)
     {
         return HttpUtility.HtmlAttributeEncode(HttpUtility.UrlEncode(value ?? ""));
+    }
+
+    /// <summary>
+    /// A random value kept in the session and written into every Delete link. Page_Load only
+    /// deletes when the request carries it, which a page on another site cannot know.
+    /// </summary>
+    private String getDeleteToken()
+    {
+        if (Session["DeleteToken"] == null)
+        {
+            byte[] token = new byte[16];
+            new System.Security.Cryptography.RNGCryptoServiceProvider().GetBytes(token);
+            Session["DeleteToken"] = BitConverter.ToString(token).Replace("-", "");
+        }
+
+        return Session["DeleteToken"].ToString();
     }
 
     protected DataTable getDeliveryAddressAreaLV1Data(String id)
@@ -1145,7 +1162,7 @@ public partial class Preferences_settingDeliveryAddress : System.Web.UI.Page
                     // rows, not from the request.
                     strReturn += "<td align='center' style='padding-left:10px;'><a href='settingDeliveryAddress.aspx?module=lv2&lv1ID=" + rs.Rows[i]["AreaLV1ID"].ToString() + "'>Set</a></td>";
                     strReturn += "<td align='center' style='padding-left:10px;'><a href='settingDeliveryAddress.aspx?module=lv1&edit=" + rs.Rows[i]["AreaLV1ID"].ToString() + "'>Edit</a></td>";
-                    strReturn += "<td align='center' style='padding-left:10px;'><a href='settingDeliveryAddress.aspx?module=lv1&del=" + rs.Rows[i]["AreaLV1ID"].ToString() + "' OnClick='return confirm(\"Do you want to delete?\");'>Delete</></td>";
+                    strReturn += "<td align='center' style='padding-left:10px;'><a href='settingDeliveryAddress.aspx?module=lv1&del=" + rs.Rows[i]["AreaLV1ID"].ToString() + "&token=" + getDeleteToken() + "' OnClick='return confirm(\"Do you want to delete?\");'>Delete</></td>";
 
                     strReturn += "</tr>";
                 }
@@ -1233,7 +1250,7 @@ public partial class Preferences_settingDeliveryAddress : System.Web.UI.Page
                             strReturn += "<td align='center' style='padding-left:10px;'><a href='addDeliveryAddressShopLink.aspx?id=" + rw[i]["AreaLV2ID"].ToString() + "&lv1ID=" + rsLv1.Rows[j]["AreaLV1ID"].ToString() + "'>Set Branch</a></td>";
                             strReturn += "<td align='center' style='padding-left:10px;'><a href='settingDeliveryAddress.aspx?module=lv3&lv1ID=" + rsLv1.Rows[j]["AreaLV1ID"].ToString() + "&lv2ID=" + rw[i]["AreaLV2ID"].ToString() + "'>Set</a></td>";
                             strReturn += "<td align='center' style='padding-left:10px;'><a href='settingDeliveryAddress.aspx?module=lv2&lv1ID=" + rsLv1.Rows[j]["AreaLV1ID"].ToString() + "&edit=" + rw[i]["AreaLV2ID"].ToString() + "'>Edit</a></td>";
-                            strReturn += "<td align='center' style='padding-left:10px;'><a href='settingDeliveryAddress.aspx?module=lv2&lv1ID=" + rsLv1.Rows[j]["AreaLV1ID"].ToString() + "&del=" + rw[i]["AreaLV2ID"].ToString() + "' OnClick='return confirm(\"Do you want to delete?\");'>Delete</></td>";
+                            strReturn += "<td align='center' style='padding-left:10px;'><a href='settingDeliveryAddress.aspx?module=lv2&lv1ID=" + rsLv1.Rows[j]["AreaLV1ID"].ToString() + "&del=" + rw[i]["AreaLV2ID"].ToString() + "&token=" + getDeleteToken() + "' OnClick='return confirm(\"Do you want to delete?\");'>Delete</></td>";
 
                             strReturn += "</tr>";
                         }
@@ -1376,7 +1393,7 @@ public partial class Preferences_settingDeliveryAddress : System.Web.UI.Page
                                     // edit and delete links, so the page returns to the same
                                     // filtered view afterwards.
                                     strReturn += "<td align='center' style='padding-left:10px;'><a href='settingDeliveryAddress.aspx?module=lv3&edit=" + rwLv3[i]["AreaLV3ID"].ToString() + "&lv1ID=" + toHtmlUrlValue(lv1ID) + "&lv2ID=" + toHtmlUrlValue(lv2ID) + "'>Edit</a></td>";
-                                    strReturn += "<td align='center' style='padding-left:10px;'><a href='settingDeliveryAddress.aspx?module=lv3&del=" + rwLv3[i]["AreaLV3ID"].ToString() + "&lv1ID=" + toHtmlUrlValue(lv1ID) + "&lv2ID=" + toHtmlUrlValue(lv2ID) + "' OnClick='return confirm(\"Do you want to delete?\");'>Delete</></td>";
+                                    strReturn += "<td align='center' style='padding-left:10px;'><a href='settingDeliveryAddress.aspx?module=lv3&del=" + rwLv3[i]["AreaLV3ID"].ToString() + "&lv1ID=" + toHtmlUrlValue(lv1ID) + "&lv2ID=" + toHtmlUrlValue(lv2ID) + "&token=" + getDeleteToken() + "' OnClick='return confirm(\"Do you want to delete?\");'>Delete</></td>";
 
                                     strReturn += "</tr>";
                                 }

@@ -52,7 +52,12 @@ public class AreaPageTests
     {
         SeedLevels();
         var page = new Browser().Open("?module=lv1");
-        page.Open(page.Link("North", "Delete"));
+        var delete = page.Link("North", "Delete");
+
+        Assert.Equal("", page.Open("?module=lv1&del=1").Alert);
+        Assert.Equal((sbyte)0, Db.Rows("SELECT Deleted FROM delivery_addressarealv1 WHERE AreaLV1ID = 1").Rows[0][0]);
+
+        page.Open(delete);
 
         Assert.Equal("Delete Success.", page.Alert);
         Assert.DoesNotContain(">North</td>", page.Html);
@@ -192,7 +197,8 @@ public class AreaPageTests
     public void IdsThatAreNotNumberListsMatchNoRow()
     {
         SeedLevels();
-        var page = new Browser().Open("?module=lv1&del=" + System.Uri.EscapeDataString("1 OR 1=1"));
+        var page = new Browser().Open("?module=lv1");
+        page.Open(page.Link("North", "Delete").Replace("del=1", "del=" + System.Uri.EscapeDataString("1 OR 1=1")));
 
         Assert.Equal(0L, Db.Rows("SELECT COUNT(*) FROM delivery_addressarealv1 WHERE Deleted = 1").Rows[0][0]);
         Assert.Contains(">North</td>", page.Html);
