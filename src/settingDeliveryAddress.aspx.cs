@@ -722,11 +722,11 @@ public partial class Preferences_settingDeliveryAddress : System.Web.UI.Page
                         + NewAreaLV1ID + ",'" + MySqlHelper.EscapeString(txtCode) + "','" + MySqlHelper.EscapeString(txtName) + "',0,0);";
 
                     db.sqlExecute(sql, conn);
-                }
 
-                // The success alert is set even when the id query returned no rows and nothing was
-                // inserted.
-                runJavascript = "alert('Add data success.');location.replace('settingDeliveryAddress.aspx?module=lv1');";
+                    // Only set after the insert. When the id query fails it returns no rows,
+                    // nothing is inserted, and the error is left in lbError.
+                    runJavascript = "alert('Add data success.');location.replace('settingDeliveryAddress.aspx?module=lv1');";
+                }
             }
             else
             {
@@ -823,9 +823,9 @@ public partial class Preferences_settingDeliveryAddress : System.Web.UI.Page
                             + NewAreaLV2ID + "," + toSqlIdList(idLv1) + ",'" + MySqlHelper.EscapeString(txtCode) + "','" + MySqlHelper.EscapeString(txtName) + "',0,0);";
 
                     db.sqlExecute(sql, conn);
-                }
 
-                runJavascript = "alert('Add data success.');location.replace('settingDeliveryAddress.aspx?module=lv2&lv1ID=" + toScriptUrlValue(id) + "');";
+                    runJavascript = "alert('Add data success.');location.replace('settingDeliveryAddress.aspx?module=lv2&lv1ID=" + toScriptUrlValue(id) + "');";
+                }
             }
             else
             {
@@ -982,9 +982,9 @@ public partial class Preferences_settingDeliveryAddress : System.Web.UI.Page
 
 
                     db.sqlExecute(sql, conn);
-                }
 
-                runJavascript = "alert('Add data success.');location.replace('settingDeliveryAddress.aspx?module=lv3&lv1ID=" + toScriptUrlValue(idLv1) + "&lv2ID=" + toScriptUrlValue(idLv2Edit) + "');";
+                    runJavascript = "alert('Add data success.');location.replace('settingDeliveryAddress.aspx?module=lv3&lv1ID=" + toScriptUrlValue(idLv1) + "&lv2ID=" + toScriptUrlValue(idLv2Edit) + "');";
+                }
             }
             else
             {
