@@ -1,5 +1,6 @@
 #!/usr/bin/env bash
 # Installs what is missing, starts MariaDB, the FastCGI server and nginx, and prints the page's address.
+# "./run.sh restart" stops the FastCGI server first, so that it reads src/web.config again.
 set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
 cd "$root"
@@ -23,6 +24,10 @@ mariadb delivery_settings < db/schema.sql
 dotnet build lib/SiteLibrary.csproj -c Release --nologo -v q
 
 mkdir -p run
+if [ "${1:-}" = restart ]; then
+    pkill -f "fastcgi-mono-server4.exe.*$root/src" || true
+    while pgrep -f "fastcgi-mono-server4.exe.*$root/src" >/dev/null; do sleep 0.5; done
+fi
 if ! pgrep -f "fastcgi-mono-server4.exe.*$root/src" >/dev/null; then
     setsid nohup fastcgi-mono-server4 --applications=/:"$root/src" --socket=tcp:127.0.0.1:9089 > run/fastcgi.log 2>&1 < /dev/null &
 fi

@@ -1,17 +1,18 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using System.Collections.Generic;
 using Xunit;
 
 /// <summary>
 /// Turns isFullAddress on in src/web.config for the tests of this class, and puts the file back
-/// as it was when they end, pass or fail. The site restarts on each change.
+/// as it was when they end, pass or fail. The web server is restarted on each change, as Mono
+/// does not always pick up a change to web.config while it runs.
 /// </summary>
 public class FullAddressSetting : IDisposable
 {
-    private static readonly string path = Path.Combine(AppContext.BaseDirectory, "../../../../src/web.config");
+    private static readonly string root = Path.Combine(AppContext.BaseDirectory, "../../../../");
+    private static readonly string path = Path.Combine(root, "src/web.config");
     private readonly string original = File.ReadAllText(path);
 
     public FullAddressSetting()
@@ -19,7 +20,7 @@ public class FullAddressSetting : IDisposable
         try
         {
             File.WriteAllText(path, original.Replace("key=\"isFullAddress\" value=\"false\"", "key=\"isFullAddress\" value=\"true\""));
-            WaitForFullMode(true);
+            RestartWebServer();
         }
         catch
         {
@@ -31,25 +32,15 @@ public class FullAddressSetting : IDisposable
     public void Dispose()
     {
         File.WriteAllText(path, original);
-        WaitForFullMode(false);
+        RestartWebServer();
     }
 
-    private static void WaitForFullMode(bool on)
+    private static void RestartWebServer()
     {
-        var clock = Stopwatch.StartNew();
-        while (true)
+        using (var run = Process.Start(Path.Combine(root, "run.sh"), "restart"))
         {
-            try
-            {
-                var html = new Browser().Open("?module=lv3").Html;
-                if (html.Contains("<tr id=\"isFull1\">") == on)
-                    return;
-            }
-            catch (Exception) when (clock.Elapsed < TimeSpan.FromSeconds(60))
-            {
-            }
-            Assert.True(clock.Elapsed < TimeSpan.FromSeconds(60), "the site did not pick up isFullAddress = " + on);
-            Thread.Sleep(500);
+            run.WaitForExit();
+            Assert.Equal(0, run.ExitCode);
         }
     }
 }
