@@ -24,11 +24,12 @@ mariadb delivery_settings < db/schema.sql
 dotnet build lib/SiteLibrary.csproj -c Release --nologo -v q
 
 mkdir -p run
+fastcgi="fastcgi-mono-server4.exe.*$root/src"
 if [ "${1:-}" = restart ]; then
-    pkill -f "fastcgi-mono-server4.exe.*$root/src" || true
-    while pgrep -f "fastcgi-mono-server4.exe.*$root/src" >/dev/null; do sleep 0.5; done
+    pkill -f "$fastcgi" || true
+    while pgrep -f "$fastcgi" >/dev/null; do sleep 0.5; done
 fi
-if ! pgrep -f "fastcgi-mono-server4.exe.*$root/src" >/dev/null; then
+if ! pgrep -f "$fastcgi" >/dev/null; then
     setsid nohup fastcgi-mono-server4 --applications=/:"$root/src" --socket=tcp:127.0.0.1:9089 > run/fastcgi.log 2>&1 < /dev/null &
 fi
 if ! { [ -f run/nginx.pid ] && kill -0 "$(cat run/nginx.pid)" 2>/dev/null; }; then
