@@ -116,7 +116,7 @@ public partial class Preferences_settingDeliveryAddress : System.Web.UI.Page
 
                     // "-1" lists every non-deleted level-1 area, whatever the "edit" value was.
                     rt = getDeliveryAddressAreaLV1Data("-1");
-                    lbTable.Text = createDeliveryAddreaaAreaLV1Table(rt, intLang);
+                    lbTable.Text = createDeliveryAddressAreaLV1Table(rt, intLang);
 
                 }
                 else if (Module == "lv2")
@@ -160,7 +160,7 @@ public partial class Preferences_settingDeliveryAddress : System.Web.UI.Page
                     // parent is in rsAreaLv1, so an lv1ID limits the table to that one group.
                     rt = getDeliveryAddressAreaLV2Data("-1");
                     rsAreaLv1 = getDeliveryAddressAreaLV1Data(idLv1);
-                    lbTableLv2.Text = createDeliveryAddreaaAreaLV2Table(rt, rsAreaLv1, intLang);
+                    lbTableLv2.Text = createDeliveryAddressAreaLV2Table(rt, rsAreaLv1, intLang);
 
                 }
                 else if (Module == "lv3")
@@ -227,7 +227,7 @@ public partial class Preferences_settingDeliveryAddress : System.Web.UI.Page
                     // shows rows that fall under a matching level-1 / level-2 pair.
                     rsAreaLv1 = getDeliveryAddressAreaLV1Data(idLv1);
                     rsAreaLv2 = getDeliveryAddressAreaLV2Data(idLv2);
-                    lbTableLv3.Text = createDeliveryAddreaaAreaLV3Table(rt, rsAreaLv1, rsAreaLv2, intLang, idLv1, idLv2);
+                    lbTableLv3.Text = createDeliveryAddressAreaLV3Table(rt, rsAreaLv1, rsAreaLv2, intLang, idLv1, idLv2);
 
                 }
             }
@@ -1118,7 +1118,7 @@ public partial class Preferences_settingDeliveryAddress : System.Web.UI.Page
     /// Returns one flat table of level-1 rows in the order given, numbered from 1. An exception
     /// returns the HTML built so far and shows the error in lbError.
     /// </summary>
-    protected String createDeliveryAddreaaAreaLV1Table(DataTable rs, int lang)
+    protected String createDeliveryAddressAreaLV1Table(DataTable rs, int lang)
     {
         String strReturn = "";
         String noResult = "No data.";
@@ -1185,7 +1185,7 @@ public partial class Preferences_settingDeliveryAddress : System.Web.UI.Page
     /// Groups level-2 rows under each row of rsLv1, in rsLv1 order. Level-2 rows whose parent is
     /// not in rsLv1 are not shown at all. A group with no children gets its own "no data" row.
     /// </summary>
-    protected String createDeliveryAddreaaAreaLV2Table(DataTable rs, DataTable rsLv1, int lang)
+    protected String createDeliveryAddressAreaLV2Table(DataTable rs, DataTable rsLv1, int lang)
     {
         String strReturn = "";
         String filter = "";
@@ -1280,7 +1280,7 @@ public partial class Preferences_settingDeliveryAddress : System.Web.UI.Page
     /// least one level-2 child in rsLv2 are shown, because the level-1 header is written together
     /// with the first child (j == 0).
     /// </summary>
-    protected String createDeliveryAddreaaAreaLV3Table(DataTable rs, DataTable rsLv1, DataTable rsLv2, int lang, String lv1ID, String lv2ID)
+    protected String createDeliveryAddressAreaLV3Table(DataTable rs, DataTable rsLv1, DataTable rsLv2, int lang, String lv1ID, String lv2ID)
     {
         String strReturn = "";
         String filter = "";
