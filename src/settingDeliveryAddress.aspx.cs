@@ -1132,7 +1132,7 @@ public partial class Preferences_settingDeliveryAddress : System.Web.UI.Page
 
             strReturn += "<table>";
 
-            strReturn += "<tr class='smallTdHeader' style='min-width: 980px; color: White; background-color: #507093;font-weight: bold; height: 40px;'>";
+            strReturn += "<tr class='smallTdHeader' style='min-width: 980px; color: White; background-color: " + columnHeaderColor + ";font-weight: bold; height: 40px;'>";
             strReturn += "<th align='center' style='min-width: 60px;'>#</th>";
             strReturn += "<th align='center' style='min-width: 100px;'>Address Area LV1 Code</th>";
             strReturn += "<th align='center' style='min-width: 150px;'>Address Area LV1 Name</th>";
@@ -1203,7 +1203,7 @@ public partial class Preferences_settingDeliveryAddress : System.Web.UI.Page
 
             strReturn += "<tr><td colspan='7' align='right'><a href='settingDeliveryAddress.aspx?module=lv1'>Area LV1</a></td></tr>";
 
-            strReturn += "<tr class='smallTdHeader' style='min-width: 980px; color: White; background-color: #507093;font-weight: bold; height: 40px;'>";
+            strReturn += "<tr class='smallTdHeader' style='min-width: 980px; color: White; background-color: " + columnHeaderColor + ";font-weight: bold; height: 40px;'>";
             strReturn += "<th align='center' style='min-width: 60px;'>#</th>";
             strReturn += "<th align='center' style='min-width: 100px;'>Address Area LV2 Code</th>";
             strReturn += "<th align='center' style='min-width: 150px;'>Address Area LV2 Name</th>";
@@ -1311,7 +1311,7 @@ public partial class Preferences_settingDeliveryAddress : System.Web.UI.Page
             // href. The database ids further down are written as they are.
             strReturn += "<tr><td colspan='" + (5 + full) + "' align='right'><a href='settingDeliveryAddress.aspx?module=lv1'>Area LV1</a>&nbsp;|&nbsp;<a href='settingDeliveryAddress.aspx?module=lv2&lv1ID=" + toHtmlUrlValue(lv1ID) + "'>Area LV2</a></td></tr>";
             
-            strReturn += "<tr class='smallTdHeader' style='min-width: 980px; color: White; background-color: #507093;font-weight: bold; height: 40px;'>";
+            strReturn += "<tr class='smallTdHeader' style='min-width: 980px; color: White; background-color: " + columnHeaderColor + ";font-weight: bold; height: 40px;'>";
             strReturn += "<th align='center' style='min-width: 60px;'>#</th>";
             strReturn += "<th align='center' style='min-width: 100px;'>Address Area LV3 Code</th>";
             strReturn += "<th align='center' style='min-width: 150px;'>Address Area LV3 Name</th>";
