@@ -62,7 +62,6 @@ public partial class Preferences_settingDeliveryAddress : System.Web.UI.Page
             DataTable rt = new DataTable();
             DataTable rsAreaLv1 = new DataTable();
             DataTable rsAreaLv2 = new DataTable();
-            DataTable rsAreaLv3 = new DataTable();
 
             conn = db.EstablishConnection();
 
